@@ -1,5 +1,4 @@
 using System;
-using MELRONIXStructure;
 using DAL_MelronixClient;
 using System.Data;
 using MelronixComponents;
