@@ -133,22 +133,25 @@ namespace BLL_MELRONIXClient
 
                 FtpWebRequest request = GetWebRequest("RETR", uri);
 
-                FtpWebResponse response = (FtpWebResponse)request.GetResponse();
-                Stream strm = response.GetResponseStream();
-                FileStream fs = new FileStream(FilePath, FileMode.Create);
-
-                int bufferSize = 4096;
-                byte[] buffer = new byte[bufferSize];
-
-                int size = strm.Read(buffer, 0, bufferSize);
-
-                while (size > 0)
+                using (FtpWebResponse response = (FtpWebResponse)request.GetResponse())
                 {
-                    fs.Write(buffer, 0, size);
-                    size = strm.Read(buffer, 0, bufferSize);
+                    Stream strm = response.GetResponseStream();
+                    using (FileStream fs = new FileStream(FilePath, FileMode.Create))
+                    {
+                        int bufferSize = 4096;
+                        byte[] buffer = new byte[bufferSize];
+
+                        int size = strm.Read(buffer, 0, bufferSize);
+
+                        while (size > 0)
+                        {
+                            fs.Write(buffer, 0, size);
+                            size = strm.Read(buffer, 0, bufferSize);
+                        }
+                        fs.Close();
+                    }
+                    response.Close();
                 }
-                fs.Close();
-                response.Close();
             }
             catch (WebException ex)
             {
@@ -171,22 +174,25 @@ namespace BLL_MELRONIXClient
 
                 FtpWebRequest request = GetWebRequest("RETR", uri);
 
-                FtpWebResponse response = (FtpWebResponse)request.GetResponse();
-                Stream strm = response.GetResponseStream();
-                FileStream fs = new FileStream(FilePath + "Temp" + strDatabaseFileName, FileMode.Create);
-
-                int bufferSize = 4096;
-                byte[] buffer = new byte[bufferSize];
-
-                int size = strm.Read(buffer, 0, bufferSize);
-
-                while (size > 0)
+                using (FtpWebResponse response = (FtpWebResponse)request.GetResponse())
                 {
-                    fs.Write(buffer, 0, size);
-                    size = strm.Read(buffer, 0, bufferSize);
+                    Stream strm = response.GetResponseStream();
+                    using (FileStream fs = new FileStream(FilePath + "Temp" + strDatabaseFileName, FileMode.Create))
+                    {
+                        int bufferSize = 4096;
+                        byte[] buffer = new byte[bufferSize];
+
+                        int size = strm.Read(buffer, 0, bufferSize);
+
+                        while (size > 0)
+                        {
+                            fs.Write(buffer, 0, size);
+                            size = strm.Read(buffer, 0, bufferSize);
+                        }
+                        fs.Close();
+                    }
+                    response.Close();
                 }
-                fs.Close();
-                response.Close();
 
                 if (File.Exists(FilePath + "Temp" + strDatabaseFileName))
                 {
@@ -215,14 +221,19 @@ namespace BLL_MELRONIXClient
                     return;
 
                 FtpWebRequest request = GetWebRequest("STOR", uri);
-                StreamReader sourceStream = new StreamReader(FilePath);
-                byte[] fileContents = System.Text.Encoding.UTF8.GetBytes(sourceStream.ReadToEnd());
-                sourceStream.Close();
+                byte[] fileContents;
+                using (StreamReader sourceStream = new StreamReader(FilePath))
+                {
+                    fileContents = System.Text.Encoding.UTF8.GetBytes(sourceStream.ReadToEnd());
+                    sourceStream.Close();
+                }
 
                 request.ContentLength = fileContents.Length;
-                Stream requestStream = request.GetRequestStream();
-                requestStream.Write(fileContents, 0, fileContents.Length);
-                requestStream.Close();
+                using (Stream requestStream = request.GetRequestStream())
+                {
+                    requestStream.Write(fileContents, 0, fileContents.Length);
+                    requestStream.Close();
+                }
 
                 FtpWebResponse response = (FtpWebResponse)request.GetResponse();
                 response.Close();
