@@ -31,9 +31,8 @@ namespace BLL_MELRONIXClient
             try
             {
                 FTPHelper objFTP=new FTPHelper(dtUpdateDate, strLoggerPath);
-                List<string> FTPfileNameList = objFTP.SetServerVariable
-                        (strHost, strUser, strPass, strDownLoadPath, strCheckDBFile, strConnectionString, strDatabaseFileName);                
-                return FTPfileNameList;
+                return objFTP.SetServerVariable
+                        (strHost, strUser, strPass, strDownLoadPath, strCheckDBFile, strConnectionString, strDatabaseFileName);
             }
             catch (Exception ex)
             {
