@@ -81,7 +81,7 @@ namespace BLL_MELRONIXClient
                 //Create directory if not exist
                 if (!Directory.Exists(folderPath))
                 {
-                    DirectoryInfo di = Directory.CreateDirectory(folderPath);
+                    Directory.CreateDirectory(folderPath);
                 }
                 return folderPath;
             }
